@@ -50,7 +50,7 @@ public class dragable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
             {
                 int rotatedX = 0;
                 int rotatedY = 0;
-                int rotation = ((int)eventData.pointerDrag.transform.rotation.eulerAngles.z);
+                int rotation = ((int)transform.GetChild(0).rotation.eulerAngles.z);
                 Debug.Log("Rotation is now: " + rotation);
                 switch (rotation %= 360)
                 {
