@@ -41,7 +41,7 @@ public class Game
         {
             var n = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
             wait = words[0] == "wait" ? In(n[0], float.MaxValue) : 0;
-            input = words.FirstOrDefault() switch
+            input = words[0] switch
             {
                 "drag" => Press(cc.allTiles[(int)n[0]].transform.GetChild(0).GetChild(0).gameObject, InputButton.Left),
                 "grab" => Press(cc.allTiles[(int)n[0]], InputButton.Left),

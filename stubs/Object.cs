@@ -70,7 +70,6 @@ namespace UnityEngine
         internal bool kept;
         public bool prefab;  // stand-in only: a prefab stays out of the scene
         public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool live => activeSelf && !doomed.Contains(this) && (transform.parent == null ? !prefab : transform.parent.gameObject.live);
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
@@ -102,7 +101,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
 
     public class MonoBehaviour : Component

@@ -47,7 +47,7 @@ namespace UnityEngine
             parent.children.Add(this);
         }
 
-        public bool IsChildOf(Transform other) => this == other || parent != null && parent.IsChildOf(other);
+        internal bool IsChildOf(Transform other) => this == other || parent != null && parent.IsChildOf(other);
     }
 
     public class RectTransform : Transform

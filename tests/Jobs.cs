@@ -298,7 +298,7 @@ public class Jobs : IDisposable
         Assert.False(cc.menu.activeSelf);
         var owned = PlayerPrefs.GetString("cats").Select((c, i) => (c, i)).Where(p => p.c == '1').Select(p => p.i).ToArray();
         var shown = Enumerable.Range(0, cc.catdisplaycontent.transform.childCount).Select(cc.catdisplaycontent.transform.GetChild);
-        Assert.Equal(owned.Select(i => "cat #" + (i + 1)), shown.Select(c => c.GetComponentInChildren<TextMeshProUGUI>().text));
+        Assert.Equal(owned.Select(i => "cat #" + (i + 1)), shown.Select(c => c.gameObject.GetComponentInChildren<TextMeshProUGUI>().text));
         Assert.Equal(owned.Select(i => cc.cats[i]), shown.Select(c => c.GetComponent<Image>().sprite));
         Type(game, "closecats");
         Assert.False(cc.catdisplay.activeSelf);
