@@ -19,8 +19,11 @@ namespace UnityEngine
             foreach (var o in map.Values)
                 for (var type = o.GetType(); type != null; type = type.BaseType)
                     foreach (var f in type.GetFields(fields))
-                        if (f.GetValue(o) is Object v && map.TryGetValue(v, out var c)) f.SetValue(o, c);
-                        else if (f.GetValue(o) is Array a) f.SetValue(o, a.Clone());
+                        switch (f.GetValue(o))
+                        {
+                            case Object v when map.TryGetValue(v, out var c): f.SetValue(o, c); break;
+                            case Array a: f.SetValue(o, a.Clone()); break;
+                        }
             copy.name = original.name + "(Clone)";
             copy.prefab = false;
             copy.transform.SetParent(parent, false);
