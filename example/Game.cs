@@ -118,7 +118,7 @@ public class Game
     // What the player sees, read from the scene's own objects.
     public string Screen()
     {
-        var s = new StringBuilder();
+        var (s, cc, placed) = (new StringBuilder(), this.cc, generator.piecesinpuzzle);
         for (int y = 0; y < cc.height; y++)
             s.AppendLine(string.Concat(Enumerable.Range(0, cc.width).Select(x => cc.gettile(x, y).GetComponent<Image>().color)
                 .Select(c => c == Color.green ? " G" : c == Color.red ? " R" : " B")));
@@ -126,7 +126,7 @@ public class Game
         {
             var piece = cc.allTiles[i].GetComponent<dragable>();
             var tile = piece.transform.parent.GetComponent<droparea>();
-            s.AppendLine($"piece {i} {generator.piecesinpuzzle[i].name} {string.Join(" ", piece.tiles)}: "
+            s.AppendLine($"piece {i} {placed[i].name} {string.Join(" ", piece.tiles)}: "
                 + (cc.dragging == piece.gameObject ? "held" : tile != null ? $"on tile {tile.x},{tile.y}"
                     : piece.transform.position == piece.origin ? "in the tray" : "off the board at " + piece.transform.position)
                 + ", turned " + piece.transform.GetChild(0).rotation.eulerAngles.z);
