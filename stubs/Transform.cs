@@ -53,17 +53,14 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 pivot = new(.5f, .5f), anchorMin, anchorMax;
-        public Rect rect = new() { size = new(100, 100) };
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = value; }
     }
 
-    public struct Rect { public Vector2 size; }
     public struct Quaternion { public Vector3 eulerAngles; }
 
     public record struct Vector2(float x, float y)
     {
         public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
-        public static Vector2 operator *(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
         public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
         public override string ToString() => $"({x}, {y})";

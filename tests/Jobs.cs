@@ -389,9 +389,8 @@ public class Jobs : IDisposable
         drag.OnBeginDrag(new PointerEventData { position = new Vector2(50, 75) });
         drag.OnDrag(new PointerEventData { position = new Vector2(150, 175) });
         Assert.Equal(new Vector3(140, 160, 0), picture.position);
-        var pivot = picture.TransformPoint(picture.pivot * picture.rect.size);
         Type(game, "spin 90");
         Assert.Equal(90, picture.rotation.eulerAngles.z);
-        Assert.Equal(pivot, picture.TransformPoint(picture.pivot * picture.rect.size));
+        Assert.Equal(new Vector3(140, 160, 0), picture.position);
     }
 }

@@ -22,13 +22,13 @@ public class DragAndRotate : MonoBehaviour, IBeginDragHandler, IDragHandler, IEn
     {
         Debug.Log("rotating now with chatgpt");
         // Calculate the initial pivot position in world space
-        initialPivotWorldPosition = rectTransform.TransformPoint(rectTransform.pivot * rectTransform.rect.size);
+        initialPivotWorldPosition = rectTransform.position;
 
         // Rotate the object around its initial pivot point
         rectTransform.Rotate(Vector3.forward, angle);
 
         // Calculate the new pivot position in world space after rotation
-        Vector3 newPivotWorldPosition = rectTransform.TransformPoint(rectTransform.pivot * rectTransform.rect.size);
+        Vector3 newPivotWorldPosition = rectTransform.position;
 
         // Calculate the translation vector to adjust the position of the object
         Vector3 translation = initialPivotWorldPosition - newPivotWorldPosition;

@@ -200,7 +200,8 @@ public class dragable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
             Vector3 position = new Vector3(offset.x, offset.y, 0);
 
             var rt = GetComponent<RectTransform>();
-            rt.anchoredPosition = position;
+            if (transform.parent.GetComponent<droparea>() != null)
+                rt.anchoredPosition = position;
             Debug.Log(rt.localPosition);
             updateneeded = false;
         }
