@@ -16,7 +16,7 @@ public class droparea : MonoBehaviour, IDropHandler
     public void OnDrop(PointerEventData eventData)
     {
         Debug.Log("Placed on " + x + "x" + y);
-        GameObject dropped = eventData.pointerDrag; ;
+        GameObject dropped = eventData.pointerDrag;
         dragable draggablePiece = dropped.GetComponent<subdragable>().parentinfo;
         List<droparea> temp = new List<droparea>();
         foreach (var offset in draggablePiece.tiles)
@@ -69,8 +69,6 @@ public class droparea : MonoBehaviour, IDropHandler
             Debug.Log("We are filling: " + newdrop.x + "x" + newdrop.y);
             newdrop.filled++;
         }
-        RectTransform targetRectTransform = draggablePiece.gameObject.GetComponent<RectTransform>();
-        int rotation2 = ((int)eventData.pointerDrag.transform.rotation.eulerAngles.z);
         draggablePiece.endposition = eventData.position;
         if (snap)
         {

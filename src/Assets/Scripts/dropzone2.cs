@@ -25,7 +25,6 @@ public class dropzone2 : MonoBehaviour, IDropHandler, IPointerClickHandler
             {
                 Debug.Log("rotating!");
                 RectTransform rectTransform = cc.dragging.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
-                Vector2 originalPivot = rectTransform.pivot;
                 rectTransform.pivot = new Vector2(.5f, .5f);
 
                 cc.dragging.transform.GetChild(0).Rotate(0, 0, 90);
