@@ -75,7 +75,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         internal bool live => activeSelf && !doomed.Contains(this) && (transform.parent == null ? !prefab : transform.parent.gameObject.live);
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
 
         public GameObject(string name)
         {

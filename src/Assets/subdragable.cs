@@ -27,7 +27,7 @@ public class subdragable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         
 
         Debug.Log("begining drag of:  " + parentofall.name);
-        cc.dragging = parentofall.gameObject;
+        cc.dragging = parentofall;
 
         
         parentinfo.startingposition = transform.position;
@@ -74,7 +74,7 @@ public class subdragable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                         return;
                 }
 
-                droparea newtile = cc.gettile((int)cookie.x + (int)realtilex,  (int)cookie.y + (int)realtiley);
+                droparea newtile = cc.gettile(cookie.x + realtilex,  cookie.y + realtiley);
                 Debug.Log("clearing:" + newtile.name);
                 newtile.filled--;
 
@@ -96,22 +96,22 @@ public class subdragable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     {
         Vector2 offset = new Vector2(0, 0);
 
-        int offsety = (int)parentinfo.transform.GetChild(0).rotation.eulerAngles.z;
-        if (offsety == 0)
+        int rotation = (int)parentinfo.transform.GetChild(0).rotation.eulerAngles.z;
+        if (rotation == 0)
         {
             offset = parentinfo.offsets[0];
         }
-        if (offsety == 90)
+        if (rotation == 90)
         {
             offset = parentinfo.offsets[1];
              
         }
-        if (offsety == 180)
+        if (rotation == 180)
         {
             offset = parentinfo.offsets[2];
             
         }
-        if (offsety == 270)
+        if (rotation == 270)
         {
             offset = parentinfo.offsets[3];
             
