@@ -8,17 +8,16 @@ public class location
 {
     public Vector2 loc;
     public int rotation;
-    public Vector2 Vector2 { get; }
-    public location(Vector2 vector2, int rotation)
+    public location(Vector2 loc, int rotation)
     {
-        this.loc = vector2;
+        this.loc = loc;
         this.rotation = rotation;
     }
 }
 public class Generator : MonoBehaviour
 {
     public List<Vector2> locations = new List<Vector2>();
-    public List<location> locations2 = new List<location>();
+    public List<location> possiblelocations = new List<location>();
     public controller cc;
     public GameObject placingarea;
     public List<Piece> piece;
@@ -37,7 +36,7 @@ public class Generator : MonoBehaviour
         int width = cc.width;
         int height = cc.height;
         bool failed;
-        locations2 = new List<location>();
+        possiblelocations = new List<location>();
         for (int k = 0; k < 4; k++)
         {
             int rotation = k * 90;
@@ -89,7 +88,7 @@ public class Generator : MonoBehaviour
                     }
                     if (!failed)
                     {
-                        locations2.Add(new location(new Vector2(x, y), rotation));
+                        possiblelocations.Add(new location(new Vector2(x, y), rotation));
                     }
                 }
             }
@@ -155,13 +154,13 @@ public class Generator : MonoBehaviour
                 choosepiece();
                 loops++;
                 findplaceforpiece();
-                if (locations2.Count <= 0)
+                if (possiblelocations.Count <= 0)
                 {
                     piece.RemoveAt(index);
                     continue;
                 }
-                locations2 = locations2.OrderBy(_ => rng.Next()).ToList();
-                placepiece(locations2[0]);
+                possiblelocations = possiblelocations.OrderBy(_ => rng.Next()).ToList();
+                placepiece(possiblelocations[0]);
                 piecesinpuzzle.Add(piece[index]);
                 piece[index].count++;
                 if (piece[index].count >= piece[index].maxcount)
