@@ -9,7 +9,7 @@ public class Player : MonoBehaviour
     public AudioSource musicplayer;
     public List<AudioClip> musics;
     private int songindex = 999;
-    private float volume;
+    private float effectsvolume;
 
     public AudioSource soundeffectplayer;
     public List<AudioClip> sounds;
@@ -37,8 +37,8 @@ public class Player : MonoBehaviour
 
             DontDestroyOnLoad(gameObject);
         }
-        volume = PlayerPrefs.GetFloat("EffectsVolume", 0.25f);
-        soundeffectplayer.volume = volume;
+        effectsvolume = PlayerPrefs.GetFloat("EffectsVolume", 0.25f);
+        soundeffectplayer.volume = effectsvolume;
         musicplayer.volume = PlayerPrefs.GetFloat("volume", 0f);
         score = PlayerPrefs.GetInt("score", 0);
         string temp = PlayerPrefs.GetString("cats", "");
