@@ -8,7 +8,7 @@ using static UnityEngine.EventSystems.PointerEventData;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The jobs of ../shared/JOBS.md played as the example plays them: its scene 0, its frames, its commands.
+// The game's jobs played as the example plays them: its scene 0, its frames, its commands.
 public class Jobs : IDisposable
 {
     readonly string prefs = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
@@ -55,7 +55,7 @@ public class Jobs : IDisposable
         game.cc.allTiles.SelectMany((p, i) => Enumerable.Range(0, Shape(game, i).childCount).Select(c => Shape(game, i).GetChild(c).GetComponent<Image>())).ToArray();
 
     [Fact]
-    public void J1_a_new_puzzle_blocks_the_tiles_no_dealt_piece_covers()
+    public void A_new_puzzle_blocks_the_tiles_no_dealt_piece_covers()
     {
         var game = Play();
         var (cc, placed) = (game.cc, game.generator.piecesinpuzzle);
@@ -75,7 +75,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J2_a_dragged_cell_lifts_its_piece_to_the_front_and_stops_cells_catching_the_pointer()
+    public void A_dragged_cell_lifts_its_piece_to_the_front_and_stops_cells_catching_the_pointer()
     {
         var game = Play(kind: "corner");
         var piece = game.cc.allTiles[0];
@@ -103,7 +103,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J3_a_piece_dropped_on_free_tiles_fills_them_and_snaps_there()
+    public void A_piece_dropped_on_free_tiles_fills_them_and_snaps_there()
     {
         var game = Play(kind: "dot");
         var tile = Free(game)[0];
@@ -153,7 +153,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J4_each_right_click_turns_the_dragged_piece_a_quarter_about_the_pointer()
+    public void Each_right_click_turns_the_dragged_piece_a_quarter_about_the_pointer()
     {
         var game = Play(kind: "corner");
         var piece = game.cc.allTiles[0];
@@ -170,7 +170,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J5_let_go_on_the_background_a_piece_stays_and_on_nothing_it_goes_back()
+    public void Let_go_on_the_background_a_piece_stays_and_on_nothing_it_goes_back()
     {
         var game = Play(kind: "corner");
         var piece = game.cc.allTiles[0].transform;
@@ -183,7 +183,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J6_a_piece_dragged_by_its_frame_is_placed_or_sent_back_and_a_right_click_on_it_logs()
+    public void A_piece_dragged_by_its_frame_is_placed_or_sent_back_and_a_right_click_on_it_logs()
     {
         var game = Play(kind: "corner");
         var piece = game.cc.allTiles[0];
@@ -201,7 +201,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J7_tiles_are_green_free_red_full_blue_blocked()
+    public void Tiles_are_green_free_red_full_blue_blocked()
     {
         var game = Play(kind: "dot");
         Assert.All(game.cc.dropareas, t => Assert.Equal(t.filled == 10 ? Color.blue : Color.green, t.GetComponent<Image>().color));
@@ -211,7 +211,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J8_points_fall_with_each_whole_ten_seconds()
+    public void Points_fall_with_each_whole_ten_seconds()
     {
         var game = Play();
         var points = UnityEngine.Object.FindAnyObjectByType<adjustvalue>().text;
@@ -225,7 +225,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J9_filling_the_last_tile_wins_the_points_and_summons_a_new_cat_that_is_saved()
+    public void Filling_the_last_tile_wins_the_points_and_summons_a_new_cat_that_is_saved()
     {
         var game = Play(1, 1, "dot", 1);
         Type(game, "wait 10", "drag 0", "drop 0 0");
@@ -252,7 +252,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J10_buying_a_cat_charges_200_and_adds_one_not_owned()
+    public void Buying_a_cat_charges_200_and_adds_one_not_owned()
     {
         PlayerPrefs.SetInt("score", 250);
         PlayerPrefs.SetString("cats", "11011");
@@ -288,7 +288,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J11_the_collection_lists_the_owned_cats_in_order_and_closing_it_opens_the_menu()
+    public void The_collection_lists_the_owned_cats_in_order_and_closing_it_opens_the_menu()
     {
         PlayerPrefs.SetInt("score", 200);
         PlayerPrefs.SetString("cats", "00101");
@@ -306,7 +306,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J12_the_menu_opens_and_closes_and_quit_ends_the_game()
+    public void The_menu_opens_and_closes_and_quit_ends_the_game()
     {
         var game = Play();
         Type(game, "menu");
@@ -318,7 +318,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J13_the_next_puzzle_is_scene_0_anew_and_the_one_player_lives_on()
+    public void The_next_puzzle_is_scene_0_anew_and_the_one_player_lives_on()
     {
         PlayerPrefs.SetInt("score", 70);
         PlayerPrefs.SetString("cats", "1");
@@ -336,7 +336,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J14_the_player_loads_its_saves_plays_one_song_after_another_and_keeps_the_volume()
+    public void The_player_loads_its_saves_plays_one_song_after_another_and_keeps_the_volume()
     {
         PlayerPrefs.SetInt("score", 30);
         PlayerPrefs.SetString("cats", "01001");
@@ -361,7 +361,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J15_the_tutorial_closes_on_its_button_and_at_start_once_a_score_is_saved()
+    public void The_tutorial_closes_on_its_button_and_at_start_once_a_score_is_saved()
     {
         var game = Play();
         var tutorial = UnityEngine.Object.FindAnyObjectByType<closeonclick>().thingtoclose;
@@ -378,7 +378,7 @@ public class Jobs : IDisposable
     }
 
     [Fact]
-    public void J16_the_summoned_cat_follows_the_pointer_where_grabbed_and_turns_about_its_pivot()
+    public void The_summoned_cat_follows_the_pointer_where_grabbed_and_turns_about_its_pivot()
     {
         var game = Play(1, 1, "dot", 1);
         Type(game, "drag 0", "drop 0 0", "slide 40 60");
